@@ -1,0 +1,31 @@
+namespace PostIt.ViewModels.Chat
+{
+    using System;
+    using System.Threading.Tasks;
+    using System.Windows.Input;
+
+    internal class RelayCheckCommand : ICommand, IWithLabel
+    {
+        private Func<Task> value;
+
+        public string Label { get; }
+
+        public RelayCheckCommand(string v, Func<Task> value)
+        {
+            Label = v;
+            this.value = value;
+        }
+
+        public event EventHandler? CanExecuteChanged;
+
+        /// <summary>
+        /// Depends only on the action given to the constructor, so the result never changes.
+        /// </summary>
+        public bool CanExecute(object? parameter) => value != null;
+
+        /// <summary>
+        /// Returns as soon as the action starts; its task is not awaited.
+        /// </summary>
+        public void Execute(object? parameter) => value?.Invoke();
+    }
+}
