@@ -8,6 +8,7 @@ using PostIt.Views;
 using PostIt.Views.Blogs;
 using PostIt.Views.Chat;
 using PostIt.Views.Commands;
+using PostIt.Views.Invoice;
 using Yavsc.Api.Client;
 
 namespace PostIt.Helpers;
@@ -106,7 +107,11 @@ public static class ServiceCollectionHelpers
         services.AddSingleton<HomePageViewModel>();
         services.AddTransient<UserProfilePageViewModel>();
         services.AddTransient<PerformerConfigurationPageViewModel>();
-        services.AddTransient<AdministrationPageViewModel>();
+        services.AddTransient<AdministrationViewModel>();
+        services.AddTransient<ProviderOngoingRequestsViewModel>();
+        services.AddTransient<BillingQueryDetailsPageViewModel>();
+        services.AddTransient<ResourceUsageViewModel>();
+        services.AddTransient<BrushPageViewModel>();
         services.AddSingleton<SignaturePageViewModel>();
         services.AddSingleton<CirclesPageViewModel>();
         services.AddSingleton<ActivitiesPageViewModel>();

@@ -4,7 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using CommunityToolkit.Mvvm.Input;
 using PostIt.Controls;
-using PostIt.Service;
+using PostIt.Services;
 using PostIt.Views.Invoice;
 using Yavsc.Api.Client;
 

@@ -1,0 +1,46 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using PostIt.Controls;
+using PostIt.Views;
+
+namespace PostIt.ViewModels;
+
+/// <summary>A screen's view model: the host that opened it, its status and its busy flag.</summary>
+public abstract partial class PageViewModel : ObservableObject
+{
+    [ObservableProperty]
+    private bool _isBusy;
+
+    public MainView? Host { get; set; }
+
+    public Status Status { get; } = new();
+
+    /// <summary>Runs a call while busy; a failure is shown, not thrown.</summary>
+    protected async Task RunAsync(Func<Task> action)
+    {
+        IsBusy = true;
+        try
+        {
+            await action();
+        }
+        catch (Exception e)
+        {
+            ShowError($"Erreur : {e.Message}");
+        }
+        finally
+        {
+            IsBusy = false;
+        }
+    }
+
+    protected virtual void ShowError(string message) => Status.Show(message, true);
+
+    /// <summary>Where downloads are saved: the user's Downloads folder.</summary>
+    protected static async Task<string> SaveDownloadAsync(string fileName, byte[] content)
+    {
+        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
+        Directory.CreateDirectory(folder);
+        string path = Path.Combine(folder, Path.GetFileName(fileName));
+        await File.WriteAllBytesAsync(path, content);
+        return path;
+    }
+}
