@@ -40,6 +40,8 @@ public class MainView : NavigationPage
     {
         this.services = services;
         var menu = new StackPanel { Margin = new Thickness(16), Spacing = 8, HorizontalAlignment = HorizontalAlignment.Left };
+        // The banner is a singleton: a new host takes it over from an earlier one.
+        (banner.Parent as Panel)?.Children.Remove(banner);
         menu.Children.Add(banner);
         menu.Children.Add(Entry("Administration", () => Open<AdministrationPage, AdministrationViewModel>()));
         menu.Children.Add(Entry("Mes demandes en cours", () => Open<ProviderOngoingRequestsPage, ProviderOngoingRequestsViewModel>()));
