@@ -25,7 +25,7 @@ public class TrayTests
             return m.Result.ToInt32();
         }
 
-        public void Click(string item)
+        public void ClickItem(string item)
         {
             var tray = (NotifyIcon)typeof(PostItForm).GetField("tray", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this);
             tray.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == item).PerformClick();
@@ -104,10 +104,10 @@ public class TrayTests
             Assert.Equal(new Rectangle(100, 110, 200, 210), form.Bounds);
             form.Close();
             Assert.True(!form.IsDisposed && !form.Visible);
-            form.Click("Mostrar / esconder");
+            form.ClickItem("Mostrar / esconder");
             Assert.True(form.Visible);
             form.Bounds = new Rectangle(120, 130, 220, 230);
-            form.Click("Sair");
+            form.ClickItem("Sair");
             Assert.True(form.IsDisposed);
             var cfg = new Config();
             Assert.Equal(new[] { 120, 130, 220, 230 }, new[] { "x", "y", "w", "h" }.Select(k => cfg.GetInt(k, 0)));
@@ -121,13 +121,13 @@ public class TrayTests
             run.DeleteValue("PostIt", false);
         using (var form = Shown(null))
         {
-            form.Click("Sempre por cima");
+            form.ClickItem("Sempre por cima");
             Assert.True(form.TopMost);
             Assert.Equal("1", new Config().Get("topmost", ""));
-            form.Click("Iniciar com o Windows");
+            form.ClickItem("Iniciar com o Windows");
             using (var run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
                 Assert.NotNull(run.GetValue("PostIt"));
-            form.Click("Iniciar com o Windows");
+            form.ClickItem("Iniciar com o Windows");
             using (var run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
                 Assert.Null(run.GetValue("PostIt"));
         }
