@@ -57,6 +57,8 @@ public partial class BrushPageViewModel(
     /// <summary>Loads the activity's prestations and, to edit one, the request.</summary>
     public Task LoadAsync(long? queryId) => RunAsync(async () =>
     {
+        session.Refresh();
+        OnPropertyChanged(nameof(Utilisateur));
         var query = queryId is { } id ? await billing.GetQueryAsync(id) : null;
         var activity = await activities.GetActivityAsync(query?.ActivityCode ?? ActivityCode);
         activityCode = activity.Code;
