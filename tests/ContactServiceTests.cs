@@ -1,7 +1,6 @@
 using PostIt.Android.Services;
 using Xunit;
 
-[Collection("device file")]
 public class ContactServiceTests
 {
     private static Task<IReadOnlyList<PostIt.Services.ContactDto>> Read(string json)

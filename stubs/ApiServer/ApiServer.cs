@@ -119,7 +119,7 @@ public static class ApiServer
         // Nominatim's reverse geocoding: the nearest place of the data file.
         app.MapGet("/reverse", (double lat, double lon) =>
             data.Places.MinBy(p => Math.Pow(p.Lat - lat, 2) + Math.Pow((p.Lon - lon) * Math.Cos(lat * Math.PI / 180), 2))
-                is { } place ? Results.Ok(new { display_name = place.Name, lat = place.Lat, lon = place.Lon }) : Results.NotFound());
+                is { } place ? Results.Ok(new { display_name = place.Name }) : Results.NotFound());
 
         return app;
     }

@@ -45,7 +45,7 @@ namespace Microsoft.Maui.Devices
 
 namespace Microsoft.Maui.ApplicationModel
 {
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted, Limited }
+    public enum PermissionStatus { Unknown, Denied, Granted }
 
     public static class Permissions
     {

@@ -11,17 +11,15 @@ using Microsoft.Web.WebView2.Core;
 
 namespace Microsoft.Web.WebView2.Core
 {
-    public enum CoreWebView2PermissionKind { UnknownPermission, Microphone, Camera, Geolocation, Notifications, ClipboardRead }
+    public enum CoreWebView2PermissionKind { UnknownPermission, Microphone, Camera }
 
     public enum CoreWebView2PermissionState { Default, Allow, Deny }
 
     public class CoreWebView2Environment
     {
-        public string UserDataFolder { get; private set; }
-
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder, string userDataFolder, object options)
         {
-            return Task.FromResult(new CoreWebView2Environment { UserDataFolder = userDataFolder });
+            return Task.FromResult(new CoreWebView2Environment());
         }
     }
 

@@ -9,8 +9,6 @@ public class YavscApiClient(Settings settings, TokenStore tokenStore)
 {
     private readonly HttpClient http = new();
 
-    public Settings Settings => settings;
-
     public TokenStore TokenStore => tokenStore;
 
     public async Task<HttpContent> SendAsync(HttpMethod method, string url, object? body = null)

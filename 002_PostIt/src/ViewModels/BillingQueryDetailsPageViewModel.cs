@@ -100,4 +100,14 @@ public partial class BillingQueryDetailsPageViewModel(BillingApiClient billing, 
         };
         await Host!.PushAsync(new ContentPage { Header = "My Files", Content = list });
     });
+
+    /// <summary>Saves a download in the user's Downloads folder, and gives its path.</summary>
+    private static async Task<string> SaveDownloadAsync(string fileName, byte[] content)
+    {
+        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
+        Directory.CreateDirectory(folder);
+        string path = Path.Combine(folder, Path.GetFileName(fileName));
+        await File.WriteAllBytesAsync(path, content);
+        return path;
+    }
 }

@@ -33,14 +33,4 @@ public abstract partial class PageViewModel : ObservableObject
     }
 
     protected virtual void ShowError(string message) => Status.Show(message, true);
-
-    /// <summary>Where downloads are saved: the user's Downloads folder.</summary>
-    protected static async Task<string> SaveDownloadAsync(string fileName, byte[] content)
-    {
-        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
-        Directory.CreateDirectory(folder);
-        string path = Path.Combine(folder, Path.GetFileName(fileName));
-        await File.WriteAllBytesAsync(path, content);
-        return path;
-    }
 }
