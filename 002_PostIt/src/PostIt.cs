@@ -244,8 +244,12 @@ class PostItForm : Form
         c.WebMessageReceived += OnWebMessage;
         c.PermissionRequested += delegate(object s, CoreWebView2PermissionRequestedEventArgs a)
         {
-            // Only the microphone is granted. Other permission kinds keep their default state.
-            if (a.PermissionKind == CoreWebView2PermissionKind.Microphone) a.State = CoreWebView2PermissionState.Allow;
+            // Only the microphone is granted, and only to the configured site's origin. Other
+            // permission kinds and origins keep their default state.
+            Uri site = new Uri(cfg.Get("url", "https://postit.example/")), from;
+            if (a.PermissionKind == CoreWebView2PermissionKind.Microphone && Uri.TryCreate(a.Uri, UriKind.Absolute, out from)
+                && Uri.Compare(from, site, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0)
+                a.State = CoreWebView2PermissionState.Allow;
         };
         c.NewWindowRequested += delegate(object s, CoreWebView2NewWindowRequestedEventArgs a)
         {

@@ -1,8 +1,8 @@
 // Stand-in for Microsoft.Web.WebView2: its engine is Edge's native runtime, which can't run here.
 // Only the members the tray window calls. The control shows the page's Source and the last message
 // the window posted; Enter in its one text box posts the box's text as the page's web message
-// (drag, hide, pin, ready). RequestPermission and RequestNewWindow raise the other two events as
-// a page would.
+// (drag, hide, pin, ready). RequestPermission (from a page's address) and RequestNewWindow raise
+// the other two events as a page would.
 using System;
 using System.Drawing;
 using System.Threading.Tasks;
@@ -48,6 +48,7 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2PermissionRequestedEventArgs : EventArgs
     {
+        public string Uri { get; set; }
         public CoreWebView2PermissionKind PermissionKind { get; set; }
         public CoreWebView2PermissionState State { get; set; }
     }
@@ -86,9 +87,9 @@ namespace Microsoft.Web.WebView2.Core
             if (handler != null) handler(this, new CoreWebView2WebMessageReceivedEventArgs(message));
         }
 
-        public CoreWebView2PermissionRequestedEventArgs RequestPermission(CoreWebView2PermissionKind kind)
+        public CoreWebView2PermissionRequestedEventArgs RequestPermission(CoreWebView2PermissionKind kind, string uri)
         {
-            var args = new CoreWebView2PermissionRequestedEventArgs { PermissionKind = kind };
+            var args = new CoreWebView2PermissionRequestedEventArgs { Uri = uri, PermissionKind = kind };
             var handler = PermissionRequested;
             if (handler != null) handler(this, args);
             return args;

@@ -84,13 +84,14 @@ public class TrayTests
     }
 
     [Fact]
-    public void OnlyTheMicrophoneIsAllowedAndNewWindowsAreAlwaysHandled()
+    public void OnlyTheSitesMicrophoneIsAllowedAndNewWindowsAreAlwaysHandled()
     {
-        using (var form = Shown(null))
+        using (var form = Shown("url=http://127.0.0.1:9/n\n"))
         {
             var core = form.Web.CoreWebView2;
-            Assert.Equal(CoreWebView2PermissionState.Allow, core.RequestPermission(CoreWebView2PermissionKind.Microphone).State);
-            Assert.Equal(CoreWebView2PermissionState.Default, core.RequestPermission(CoreWebView2PermissionKind.Camera).State);
+            Assert.Equal(CoreWebView2PermissionState.Allow, core.RequestPermission(CoreWebView2PermissionKind.Microphone, "http://127.0.0.1:9/other").State);
+            Assert.Equal(CoreWebView2PermissionState.Default, core.RequestPermission(CoreWebView2PermissionKind.Microphone, "http://127.0.0.1:8/n").State);
+            Assert.Equal(CoreWebView2PermissionState.Default, core.RequestPermission(CoreWebView2PermissionKind.Camera, "http://127.0.0.1:9/n").State);
             Assert.True(core.RequestNewWindow("file:///etc/passwd").Handled);
             Assert.True(core.RequestNewWindow("not a uri").Handled);
         }
