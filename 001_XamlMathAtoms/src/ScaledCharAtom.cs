@@ -80,8 +80,7 @@ namespace XamlMath.Atoms
         public override Result<CharFont> GetCharFont(ITeXFont texFont)
         {
             // The font is always read from a Display-style lookup, whatever style is in use.
-            Result<CharInfo> result = this.GetCharInfo(texFont, TexStyle.Display);
-            return result.Map(ci => ci.GetCharacterFont());
+            return GetCharInfo(texFont, TexStyle.Display).Map(ci => ci.GetCharacterFont());
         }
     }
 }

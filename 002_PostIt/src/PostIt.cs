@@ -388,8 +388,8 @@ class PostItForm : Form
         base.OnPaint(e);
         using (var brush = new SolidBrush(Color.FromArgb(253, 230, 138)))
             e.Graphics.FillRectangle(brush, 1, 1, Width - 2, Height - 2);
-        using (var pen = new SolidBrush(Color.FromArgb(250, 215, 90)))
-            e.Graphics.FillRectangle(pen, 1, 1, Width - 2, 5);  // faixa amarela de arraste
+        using (var stripBrush = new SolidBrush(Color.FromArgb(250, 215, 90)))
+            e.Graphics.FillRectangle(stripBrush, 1, 1, Width - 2, EDGE);  // faixa amarela de arraste
     }
 
     // Janela sem borda: transforma a area da moldura em alcas de resize.

@@ -30,23 +30,23 @@ public static class ServiceCollectionHelpers
         settings.Load();
 
         var tokenStore = new TokenStore(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PostIt", "tokens.json"));
-        var yavscApiClienWsService = new YavscApiClient(settings, tokenStore);
+        var yavscApiClient = new YavscApiClient(settings, tokenStore);
         // Unlike the clients below, these five capture Settings.BlogsApiUrl once, here. A later
         // change to that setting reaches them only when the provider is built again.
-        var blogApiClient = new BlogApiClient(yavscApiClienWsService, settings.BlogsApiUrl, "blogspot");
-        var userFilesApiClient = new UserFilesApiClient(yavscApiClienWsService, settings.BlogsApiUrl);
-        var circleApiClient = new CircleApiClient(yavscApiClienWsService, settings.BlogsApiUrl);
-        var blogAclApiClient = new BlogAclApiClient(yavscApiClienWsService, settings.BlogsApiUrl);
-        var userSearchClient = new UserSearchClient(yavscApiClienWsService, settings.BlogsApiUrl);
+        var blogApiClient = new BlogApiClient(yavscApiClient, settings.BlogsApiUrl, "blogspot");
+        var userFilesApiClient = new UserFilesApiClient(yavscApiClient, settings.BlogsApiUrl);
+        var circleApiClient = new CircleApiClient(yavscApiClient, settings.BlogsApiUrl);
+        var blogAclApiClient = new BlogAclApiClient(yavscApiClient, settings.BlogsApiUrl);
+        var userSearchClient = new UserSearchClient(yavscApiClient, settings.BlogsApiUrl);
         // These clients get getters rather than values, so they read Settings.ApiUrl (and the
         // activity client the authority) on every call, and a changed setting takes effect without
         // rebuilding the container.
-        var activityApiClient = new ActivityApiClient(yavscApiClienWsService, () => settings.ApiUrl, () => settings.Authentication?.Authority);
-        var billingApiClient = new BillingApiClient(yavscApiClienWsService, () => settings.ApiUrl);
-        var estimateApiClient = new EstimateApiClient(yavscApiClienWsService, () => settings.ApiUrl);
-        var frontOfficeApiClient = new FrontOfficeApiClient(yavscApiClienWsService, () => settings.ApiUrl);
-        var resourceUsageApiClient = new ResourceUsageApiClient(yavscApiClienWsService, () => settings.ApiUrl);
-        var notificationsApiClient = new NotificationsApiClient(yavscApiClienWsService, () => settings.ApiUrl);
+        var activityApiClient = new ActivityApiClient(yavscApiClient, () => settings.ApiUrl, () => settings.Authentication?.Authority);
+        var billingApiClient = new BillingApiClient(yavscApiClient, () => settings.ApiUrl);
+        var estimateApiClient = new EstimateApiClient(yavscApiClient, () => settings.ApiUrl);
+        var frontOfficeApiClient = new FrontOfficeApiClient(yavscApiClient, () => settings.ApiUrl);
+        var resourceUsageApiClient = new ResourceUsageApiClient(yavscApiClient, () => settings.ApiUrl);
+        var notificationsApiClient = new NotificationsApiClient(yavscApiClient, () => settings.ApiUrl);
         var userDirectory = new UserDirectory(userSearchClient);
         var reverseGeocodingService = new NominatimReverseGeocodingService();
 
@@ -86,7 +86,7 @@ public static class ServiceCollectionHelpers
         services.AddSingleton(settings);
         // Instances passed in ready-made are shared as-is, and the container does not dispose
         // them.
-        services.AddSingleton(yavscApiClienWsService);
+        services.AddSingleton(yavscApiClient);
         services.AddSingleton(blogApiClient);
         services.AddSingleton(circleApiClient);
         services.AddSingleton(blogAclApiClient);
@@ -122,7 +122,7 @@ public static class ServiceCollectionHelpers
 
         // The instance is built and refreshed by hand before it is registered, so its first state
         // reflects the tokens stored at startup rather than a lazily created blank.
-        var sessionStatus = new SessionStatusViewModel { Api = yavscApiClienWsService };
+        var sessionStatus = new SessionStatusViewModel { Api = yavscApiClient };
         sessionStatus.Refresh();
         services.AddSingleton(sessionStatus);
         services.AddSingleton<SessionStatusBanner>();

@@ -6,14 +6,14 @@ namespace PostIt.ViewModels.Chat
 
     internal class RelayCheckCommand : ICommand, IWithLabel
     {
-        private Func<Task> value;
+        private Func<Task> action;
 
         public string Label { get; }
 
-        public RelayCheckCommand(string v, Func<Task> value)
+        public RelayCheckCommand(string label, Func<Task> action)
         {
-            Label = v;
-            this.value = value;
+            Label = label;
+            this.action = action;
         }
 
         public event EventHandler? CanExecuteChanged;
@@ -21,11 +21,11 @@ namespace PostIt.ViewModels.Chat
         /// <summary>
         /// Depends only on the action given to the constructor, so the result never changes.
         /// </summary>
-        public bool CanExecute(object? parameter) => value != null;
+        public bool CanExecute(object? parameter) => action != null;
 
         /// <summary>
         /// Returns as soon as the action starts; its task is not awaited.
         /// </summary>
-        public void Execute(object? parameter) => value?.Invoke();
+        public void Execute(object? parameter) => action?.Invoke();
     }
 }
